@@ -56,6 +56,9 @@ namespace Dorvitec.DB
             return parm;
         }
 
+        /// <summary>
+        /// 执行命令, 返回影响的行数。
+        /// </summary>
         public int ExecuteNonQuery(string commandText)
         {
             return ExecuteNonQuery(GetCommandStruct(commandText));
@@ -66,11 +69,17 @@ namespace Dorvitec.DB
             return Execute(commandStruct, command => command.ExecuteNonQuery());
         }
 
+        /// <summary>
+        /// 执行查询, 返回第一行第一列, 没有时返回 null。
+        /// </summary>
         public object ExecuteScalar(CommandStruct commandStruct)
         {
             return Execute(commandStruct, command => command.ExecuteScalar());
         }
 
+        /// <summary>
+        /// 执行查询, 返回结果表。
+        /// </summary>
         public DataTable ExecuteQueryDataTable(string commandText)
         {
             return ExecuteQueryDataTable(GetCommandStruct(commandText));
