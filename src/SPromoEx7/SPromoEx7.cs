@@ -241,6 +241,7 @@ namespace Dorvitec.Business
                 commandStruct.CommandType = CommandType.Text;
 
                 dt = dataAccess.ExecuteQueryDataTable(commandStruct);
+                dataAccess.ExecuteNonQuery(string.Format("DROP TABLE [{0}]", sqlView));
                 for (int i = dt.Rows.Count - 1; i >= 0; i--)
                 {
                     DataRow dr = dt.Rows[i];
