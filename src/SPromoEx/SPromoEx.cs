@@ -37,10 +37,10 @@ namespace Dorvitec.Business.SPromoEx
         }
 
         /// <summary>
-        /// 检查日期是否在有效期内。有ltuh(月、日、星期、时段)记录时 dateType 为 2, 每类记录须有一条与日期匹配; 否则为 1。
+        /// 检查日期是否在有效期内。有周期(月、日、星期、时段)记录时 dateType 为 2, 每类记录须有一条与日期匹配; 否则为 1。
         /// </summary>
         /// <param name="date">日期(含时间)。</param>
-        /// <param name="dateType">有效期类型(1:指定日期 2:ltuh)。</param>
+        /// <param name="dateType">有效期类型(1:指定日期 2:周期)。</param>
         public static bool CheckDate(DataAccess dataAccess, string spromoID, DateTime date, ref int dateType)
         {
             dateType = 1;

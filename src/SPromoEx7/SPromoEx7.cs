@@ -48,7 +48,7 @@ namespace Dorvitec.Business
             exists = dt.Rows.Count >= 1;
             DataView dv = dt.DefaultView;
             dv.RowFilter = "spDateType=1";
-            int processType = 2; // 特价处理类型(1:指定日期 2:ltuh)		
+            int processType = 2; // 特价处理类型(1:指定日期 2:周期)
             if (dv.Count == 0)
             {
                 dv.RowFilter = "";
@@ -193,7 +193,7 @@ namespace Dorvitec.Business
         }
 
         /// <summary>
-        /// 过滤出适合于当前销售的零售特价单，零售特价单有效期分两种类型(1:明确指出比如5月1日到5月31日 2:匹配ltuh);
+        /// 过滤出适合于当前销售的零售特价单，零售特价单有效期分两种类型(1:明确指出比如5月1日到5月31日 2:匹配周期);
         /// </summary>
         /// <param name="dataAccess"></param>
         /// <param name="date"></param>
