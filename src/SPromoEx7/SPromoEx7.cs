@@ -97,7 +97,6 @@ namespace Dorvitec.Business
                     groupID = Torvoza.Core.ConvertService.ConvertToInt(dv[0]["GroupID"]);
                 }
 
-                #region ......
                 DataTable dtGoodsPrice = GetGoodsPriceTable(dataAccess, spromoID, groupID, goodsNo);
                 if(dtGoodsPrice.Rows.Count == 0)
                 {
@@ -126,7 +125,6 @@ namespace Dorvitec.Business
                 }
                 int retailPrice = Torvoza.Core.ConvertService.ConvertToInt(SPromoEx.SPromoEx.GetPropValue(spromoID, "retailPrice"));
                 goodsPriceRow["RetailPrice"] = Math.Round(unitPrice, retailPrice, MidpointRounding.ToEven);
-                #endregion
             }
             return returnTable;
         }
@@ -311,7 +309,6 @@ namespace Dorvitec.Business
                 List<string> tempViewList = new List<string>();
                 bool exists = false;
 
-                #region .....
                 if (!Dorvitec.Business.SPromoEx.SPromoEx.ExistsGoodsRecord(dataAccess, spromoID, true))
                     return false;
 
@@ -420,7 +417,6 @@ namespace Dorvitec.Business
                         dataAccess.ExecuteNonQuery(sqlCmd.ToString());
                     }
                 }
-                #endregion
                 return exists;
             }
             catch
