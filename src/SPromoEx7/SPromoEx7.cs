@@ -43,9 +43,8 @@ namespace Dorvitec.Business
             returnTable.Columns.Add("VipNotIntegral", typeof(bool));
             returnTable.Columns.Add("RestoreDpPrice", typeof(bool));
 
-            bool exists = false;
             DataTable dt = SPromoEx7.GetSPromoExList(dataAccess, date, customerID, goodsNo, vip);
-            exists = dt.Rows.Count >= 1;
+            bool exists = dt.Rows.Count >= 1;
             DataView dv = dt.DefaultView;
             dv.RowFilter = "spDateType=1";
             int processType = 2; // 特价处理类型(1:指定日期 2:周期)
@@ -100,7 +99,6 @@ namespace Dorvitec.Business
                 DataTable dtGoodsPrice = GetGoodsPriceTable(dataAccess, spromoID, groupID, goodsNo);
                 if(dtGoodsPrice.Rows.Count == 0)
                 {
-                    exists = false;
                     return returnTable;
                 }
                 DataRow goodsPriceRow = returnTable.NewRow();
@@ -210,11 +208,9 @@ namespace Dorvitec.Business
                 date = date.AddSeconds(now.Second);
 
                 dataAccess.ManualConnection = true;
-                DataTable dt = null;
-                StringBuilder sqlCmd = new StringBuilder();
 
                 string sqlView = "##" + Guid.NewGuid().ToString("N");
-                sqlCmd = new StringBuilder(string.Format(@"SELECT DISTINCT A.SPromoID,1 spDateType,A.TakeEffectDate,A.LapseDate,0 GroupID
+                StringBuilder sqlCmd = new StringBuilder(string.Format(@"SELECT DISTINCT A.SPromoID,1 spDateType,A.TakeEffectDate,A.LapseDate,0 GroupID
                                 INTO [{0}]
                                 FROM SPromoEx A
                                 WHERE A.Cancel=0 AND A.Posted=1 AND A.SPromoTypeID=7
@@ -238,7 +234,7 @@ namespace Dorvitec.Business
                 commandStruct.Parameters = parms;
                 commandStruct.CommandType = CommandType.Text;
 
-                dt = dataAccess.ExecuteQueryDataTable(commandStruct);
+                DataTable dt = dataAccess.ExecuteQueryDataTable(commandStruct);
                 dataAccess.ExecuteNonQuery(string.Format("DROP TABLE [{0}]", sqlView));
                 for (int i = dt.Rows.Count - 1; i >= 0; i--)
                 {
@@ -333,15 +329,13 @@ namespace Dorvitec.Business
                     dataAccess.ExecuteNonQuery(commandStruct);
 
                     tempViewList.Add(tempView);
-                    DataTable dt1 = null;
                     sqlCmd.Length = 0;
                     sqlCmd.AppendFormat("SELECT DISTINCT GroupID FROM [{0}]", tempView);
-                    dt1 = dataAccess.ExecuteQueryDataTable(sqlCmd.ToString());
+                    DataTable dt1 = dataAccess.ExecuteQueryDataTable(sqlCmd.ToString());
                     foreach (DataRow dr1 in dt1.Rows)
                     {
                         StringBuilder sb1 = new StringBuilder();
                         int tempGroupID = Torvoza.Core.ConvertService.ConvertToInt(dr1[0]);
-                        DataTable dt2 = null;
                         sqlCmd.Length = 0;
                         sqlCmd.AppendFormat("SELECT DISTINCT FieldName FROM [{0}]", tempView);
                         sqlCmd.AppendLine();
@@ -357,7 +351,7 @@ namespace Dorvitec.Business
                         commandStruct.Parameters = parms;
                         commandStruct.CommandType = CommandType.Text;
 
-                        dt2 = dataAccess.ExecuteQueryDataTable(commandStruct);
+                        DataTable dt2 = dataAccess.ExecuteQueryDataTable(commandStruct);
                         foreach (DataRow dr2 in dt2.Rows)
                         {
                             string fieldName = Torvoza.Core.ConvertService.ConvertToString(dr2[0]);
@@ -382,7 +376,6 @@ namespace Dorvitec.Business
 
                             tempViewList.Add(tempView2);
                             sb1.AppendFormat("AND EXISTS(SELECT * FROM [{0}] WHERE Value=[{1}].[{2}])", tempView2, "g", (fieldName ?? string.Empty).Replace("]", "]]"));
-                            sqlCmd.AppendLine();
                         }
 
                         if (sb1.Length >= 1)
