@@ -121,8 +121,8 @@ namespace Dorvitec.Business
                 {
                     unitPrice = Torvoza.Core.ConvertService.ConvertToDecimal(goodsPrice["UnitPrice"]);
                 }
-                int retailPrice = Torvoza.Core.ConvertService.ConvertToInt(SPromoEx.SPromoEx.GetPropValue(spromoID, "retailPrice"));
-                goodsPriceRow["RetailPrice"] = Math.Round(unitPrice, retailPrice, MidpointRounding.ToEven);
+                int retailPriceDecimals = Torvoza.Core.ConvertService.ConvertToInt(SPromoEx.SPromoEx.GetPropValue(spromoID, "retailPrice"));
+                goodsPriceRow["RetailPrice"] = Math.Round(unitPrice, retailPriceDecimals, MidpointRounding.ToEven);
             }
             return returnTable;
         }
